@@ -11,7 +11,7 @@ namespace QuasaRix
     {
         public string InstallUrl { get; set; } = "";
         public string DistroName { get; set; } = "";
-        public string SeriesNumber { get; set; } = "";
+        public string SerialNumber { get; set; } = "";
     }
 
     /// <summary>

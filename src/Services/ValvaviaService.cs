@@ -4,7 +4,7 @@ namespace QuasaRix.Services
     /// The outcome of an install: Success when the script exited 0, and the serial number it
     /// printed, null when it printed none.
     /// </summary>
-    public record InstallResult(bool Success, string? SeriesNumber);
+    public record InstallResult(bool Success, string? SerialNumber);
 
     /// <summary>
     /// Installs Valvavia in a distribution by running the portal's install script there.

@@ -15,9 +15,9 @@ namespace QuasaRix.Views
 
             // Whitespace-only counts as no serial, so the serial box is hidden instead of shown
             // blank.
-            if (!string.IsNullOrWhiteSpace(_shell.State.SeriesNumber))
+            if (!string.IsNullOrWhiteSpace(_shell.State.SerialNumber))
             {
-                SerialText.Text = _shell.State.SeriesNumber;
+                SerialText.Text = _shell.State.SerialNumber;
             }
             else
             {

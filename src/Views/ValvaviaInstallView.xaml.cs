@@ -137,7 +137,7 @@ namespace QuasaRix.Views
             }
 
             // A missing serial is stored as empty, which makes SuccessView hide its serial box.
-            _shell.State.SeriesNumber = result.SeriesNumber ?? "";
+            _shell.State.SerialNumber = result.SerialNumber ?? "";
             AppendLog("");
             AppendLog("[wizard] Install complete. Click Next to finish.");
             _shell.SetNextEnabled(true);

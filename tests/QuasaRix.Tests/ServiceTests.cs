@@ -108,8 +108,8 @@ namespace QuasaRix.Tests
             var result = await new ValvaviaService().RunInstallScriptAsync("Ubuntu", InstallUrl, _log.Add);
 
             Assert.True(result.Success);
-            Assert.False(string.IsNullOrWhiteSpace(result.SeriesNumber));
-            Assert.Contains(_log, l => l.EndsWith(result.SeriesNumber!));
+            Assert.False(string.IsNullOrWhiteSpace(result.SerialNumber));
+            Assert.Contains(_log, l => l.EndsWith(result.SerialNumber!));
             var device = Assert.Single(await _wsl.ListDistrosWithValvaviaAsync());
             Assert.True(device.IsOnline);
         }
@@ -122,7 +122,7 @@ namespace QuasaRix.Tests
             var result = await new ValvaviaService().RunInstallScriptAsync("Missing", InstallUrl, _log.Add);
 
             Assert.False(result.Success);
-            Assert.Null(result.SeriesNumber);
+            Assert.Null(result.SerialNumber);
             Assert.Contains(_log, l => l.Contains("no distribution"));
         }
     }
