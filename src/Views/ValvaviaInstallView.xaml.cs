@@ -46,7 +46,6 @@ namespace QuasaRix.Views
 
         private readonly MainWindow _shell;
         private readonly ValvaviaService _valvavia = new();
-        private readonly WslService _wsl = new();
 
         public ValvaviaInstallView(MainWindow shell)
         {
